@@ -24,7 +24,7 @@ namespace MelviTor
     {
         private CancellationTokenSource cancellationTokenSource;
         private static string localBasePath = MelviTor.Properties.Settings.Default.LocalBasePath;
-        private const string ApiUrl = "https://addons.example/RAM/API/getProducts.php";
+        private static readonly string ApiUrl = Settings.Default.ServerUrl + "/RAM/API/getProducts.php";
         public const string apiKey = "YOUR_API_KEY";
         public static string currentVersion = "1.0.4";
         private bool BlockFolders = false;
@@ -147,7 +147,7 @@ namespace MelviTor
 
                 using (var client = new HttpClient())
                 {
-                    string url = "https://addons.example/RAM/API/checkVersion.php";
+                    string url = Settings.Default.ServerUrl + "/RAM/API/checkVersion.php";
                     MSG(listBoxConsole, $"Debug: Sending POST to {url}, currentVersion: {currentVersion}");
 
                     client.DefaultRequestHeaders.Add("Authorization", $"Bearer {jwtToken}");
@@ -233,7 +233,7 @@ namespace MelviTor
 
                 using (HttpClient client = new HttpClient())
                 {
-                    string folderPath = "https://addons.example/RAM/API/listInstaller.php";
+                    string folderPath = Settings.Default.ServerUrl + "/RAM/API/listInstaller.php";
 
                     var formData = new FormUrlEncodedContent(new[]
                     {
@@ -270,7 +270,7 @@ namespace MelviTor
                         {
                             string fileName = file.GetString(); // Nur der Dateiname ohne führenden Pfad
 
-                            string fileUrl = $"https://addons.example/RAM/Installer/{latestVersion}/{fileName}";
+                            string fileUrl = $"{Settings.Default.ServerUrl}/RAM/Installer/{latestVersion}/{fileName}";
                             string tempFilePath = Path.Combine(Path.GetTempPath(), fileName); // Speichern im Temp-Ordner
 
                             if (!IsPathInsideFolder(Path.GetTempPath(), tempFilePath))
@@ -422,7 +422,7 @@ namespace MelviTor
                     if (selectedProduct != null)
                     {
                         groupBoxInfo.Text = selectedProduct.title ?? ""; // oder string.Empty
-                        string imageUrl = $"https://addons.example/shop/images/products/{selectedProduct.image}";
+                        string imageUrl = $"{Settings.Default.ServerUrl}/shop/images/products/{selectedProduct.image}";
                         await LoadImageIntoPictureBox(imageUrl);
                         var versions = await GetVersionsFromDataFolder(selectedProduct);
                         if (versions != null && versions.Any())
@@ -528,7 +528,7 @@ namespace MelviTor
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    string url = "https://addons.example/RAM/API/list_files.php";
+                    string url = Settings.Default.ServerUrl + "/RAM/API/list_files.php";
                     string manualsPath = $"/RAM/{selectedProduct.RAM_folder}/manuals";
 
                     var formData = new FormUrlEncodedContent(new[]
@@ -622,7 +622,7 @@ namespace MelviTor
                 {
                     using (HttpClient client = new HttpClient())
                     {
-                        string url = "https://addons.example/RAM/API/list_files.php";
+                        string url = Settings.Default.ServerUrl + "/RAM/API/list_files.php";
 
                         var formData = new FormUrlEncodedContent(new[]
                         {
@@ -736,7 +736,7 @@ namespace MelviTor
             {
                 Process.Start(new ProcessStartInfo
                 {
-                    FileName = "https://addons.example/shop/", // URL Ihres Shops
+                    FileName = Settings.Default.ServerUrl + "/shop/", // URL Ihres Shops
                     UseShellExecute = true // Öffnet im Standardbrowser
                 });
                 return;
@@ -965,7 +965,7 @@ namespace MelviTor
                 {
                     using (var client = new HttpClient())
                     {
-                        string url = "https://addons.example/RAM/API/download.php";
+                        string url = Settings.Default.ServerUrl + "/RAM/API/download.php";
 
                         var formData = new FormUrlEncodedContent(new[]
                         {
@@ -1140,7 +1140,7 @@ namespace MelviTor
                 using (var client = new HttpClient())
                 {
                     // Beibehaltung der ursprünglichen URL laut Projektanforderung
-                    string url = "https://addons.example/RAM/API/download.php";
+                    string url = Settings.Default.ServerUrl + "/RAM/API/download.php";
                     client.DefaultRequestHeaders.Add("Accept", "application/octet-stream");
 
                     var formData = new FormUrlEncodedContent(new[]
@@ -1198,7 +1198,7 @@ namespace MelviTor
 
                 using (var client = new HttpClient())
                 {
-                    string url = "https://addons.example/RAM/API/list_files.php"; // Dateien und Verzeichnisse auflisten
+                    string url = Settings.Default.ServerUrl + "/RAM/API/list_files.php"; // Dateien und Verzeichnisse auflisten
                     string apiPath = ftpPath.Replace($"{ftpPath}/RAM", "");
                     var formData = new FormUrlEncodedContent(new[]
                     {
@@ -1307,7 +1307,7 @@ namespace MelviTor
             {
                 using (var client = new HttpClient())
                 {
-                    string url = "https://addons.example/RAM/API/upload.php";
+                    string url = Settings.Default.ServerUrl + "/RAM/API/upload.php";
 
                     var content = new StringContent(jsonContent, System.Text.Encoding.UTF8, "application/json");
                     var multipartContent = new MultipartFormDataContent
@@ -1489,7 +1489,7 @@ namespace MelviTor
             {
                 using (HttpClient client = new HttpClient()) // API-Aufruf, um zu sehen, wie viele Verzeichnisse wirklich vorhanden sind.
                 {
-                    string url = "https://addons.example/RAM/API/list_files.php"; // Dateien und Verzeichnisse auflisten
+                    string url = Settings.Default.ServerUrl + "/RAM/API/list_files.php"; // Dateien und Verzeichnisse auflisten
 
                     var formData = new FormUrlEncodedContent(new[]
                     {
@@ -1583,7 +1583,7 @@ namespace MelviTor
                                     var versions = await GetVersionsFromDataFolder(product);
                                     if (versions.Any())
                                     {
-                                        string latestVersion = versions.FirstOrDefault();
+                                        string latestVersion = versions.OrderByDescending(v => Version.TryParse(v, out var parsed) ? parsed : null).First();
 
                                         string ramJsonVersion = null;
                                         if (File.Exists(jsonPath))
