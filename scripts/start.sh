@@ -14,8 +14,10 @@ config=src/bin/Release/net48/MelviTor.exe.config
 sed -i "/name=\"ServerUrl\"/{n;s|<value>.*</value>|<value>http://127.0.0.1:$port</value>|}" "$config"
 
 export MONO_IOMAP=all
+# "TSC Pfad" restarts the program: wait for the restarted one too before the server stops.
+app='mono src/bin/Release/net48/MelviTor.exe; while pgrep -f net48/MelviTor.exe >/dev/null; do sleep 1; done'
 if [ -n "${DISPLAY:-}" ]; then
-    mono src/bin/Release/net48/MelviTor.exe
+    bash -c "$app"
 else
-    xvfb-run -a mono src/bin/Release/net48/MelviTor.exe
+    xvfb-run -a bash -c "$app"
 fi
