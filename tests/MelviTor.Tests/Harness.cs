@@ -140,6 +140,14 @@ namespace MelviTor.Tests
             return app;
         }
 
+        // Shows a window modally on the UI thread and waits until it has closed.
+        public static void ShowModal(Func<Form> create)
+        {
+            bool closed = false;
+            Later(pump, () => { using (Form form = create()) form.ShowDialog(); closed = true; });
+            Until(() => closed);
+        }
+
         public void WaitEnded() => Until(() => programEnded || (Main != null && Main.IsDisposed));
 
         public void Dispose()

@@ -208,6 +208,15 @@ namespace MelviTor.Tests
         }
 
         [Fact]
+        public void Job06_Extensions_window_without_extensions_closes_itself_and_forgets_an_earlier_choice()
+        {
+            Env.ResetSimulator();
+            GlobalSelections.SelectedExtensions = new System.Collections.Generic.List<ExtensionEntry> { new ExtensionEntry { OriginalName = "ext_Sound", DisplayName = "Sound" } };
+            App.ShowModal(() => new Erweiterungen(new Product { title = "Demo Strecke", RAM_folder = "DemoStrecke" }));
+            Assert.Empty(GlobalSelections.SelectedExtensions);
+        }
+
+        [Fact]
         public void Job07_Refusing_the_licence_downloads_nothing()
         {
             Env.ResetSimulator();
