@@ -14,8 +14,8 @@ using StubServer;
 
 namespace MelviTor.Tests
 {
-    // One stand-in server on a temp copy of the catalogue and one simulator folder for the whole
-    // run; Main reads both into static fields once, as the program does at its start.
+    // One stand-in server on a temp copy of the catalogue and one simulator folder for the test's
+    // process; Main reads both into static fields once, as the program does at its start.
     public static class Env
     {
         public static readonly string Catalogue;
@@ -97,7 +97,7 @@ namespace MelviTor.Tests
                 .Result.Content.ReadAsStringAsync().Result;
     }
 
-    // The program's windows on one STA thread for the whole run (Mono posts every await's
+    // The program's windows on one STA thread for the whole process (Mono posts every await's
     // continuation to the thread that created the first control), driven the way a user would.
     public sealed class App : IDisposable
     {
@@ -228,7 +228,7 @@ namespace MelviTor.Tests
 
         public string[] Versions() => OnMain(() => Control<ComboBox>("comboBoxVersions").Items.Cast<string>().ToArray());
 
-        // Clicks the download button, accepts the licence and answers the extensions window.
+        // Chooses the version, clicks the download button and accepts the licence.
         public void StartInstall(string version)
         {
             On(Main, () => Control<ComboBox>("comboBoxVersions").SelectedItem = version);
