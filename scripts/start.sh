@@ -15,7 +15,7 @@ sed -i "/name=\"ServerUrl\"/{n;s|<value>.*</value>|<value>http://127.0.0.1:$port
 
 export MONO_IOMAP=all
 # "TSC Pfad" restarts the program: wait for the restarted one too before the server stops.
-app='mono src/bin/Release/net48/MelviTor.exe; while pgrep -f net48/MelviTor.exe >/dev/null; do sleep 1; done'
+app='mono src/bin/Release/net48/MelviTor.exe; while pgrep -f "^[^ ]*mono[^ ]* .*net48/MelviTor.exe" >/dev/null; do sleep 1; done'
 if [ -n "${DISPLAY:-}" ]; then
     bash -c "$app"
 else
