@@ -484,12 +484,10 @@ namespace MelviTor
 
                         if (imageBytes.Length > 0)
                         {
-                            using (var ms = new MemoryStream(imageBytes))
-                            {
-                                pictureBox1.Image = Image.FromStream(ms);
-                                pictureBox1.SizeMode = PictureBoxSizeMode.Zoom;
-                                return;
-                            }
+                            // Der Stream bleibt offen, solange das Bild lebt: GDI+ liest beim Zeichnen daraus.
+                            pictureBox1.Image = Image.FromStream(new MemoryStream(imageBytes));
+                            pictureBox1.SizeMode = PictureBoxSizeMode.Zoom;
+                            return;
                         }
                     }
                 }
@@ -581,6 +579,7 @@ namespace MelviTor
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -767,7 +766,7 @@ namespace MelviTor
                 return;
             }
 
-            bool isInstall = true;
+            bool isInstall = btnDownload.Text != "Erneut Installieren";
 
             // Konsole vor Download löschen
             if (DEBUG != true)
@@ -917,7 +916,8 @@ namespace MelviTor
             }
             finally
             {
-                btnDownload.Text = isInstall ? "Erneut Installieren" : "Erneut Installieren";
+                if (btnDownload.Text == "Abbrechen")
+                    btnDownload.Text = isInstall ? "Erneut Installieren" : "Erneut Installieren";
             }
         }
 
@@ -1054,6 +1054,8 @@ namespace MelviTor
                                 catch (Exception ex)
                                 {
                                     MSG(listBoxConsole, $"❌ Fehler bei Datei: {remoteFile} (Versuch {attempt}) → {ex.Message}");
+                                    if (attempt == maxRetries)
+                                        throw;
                                     await Task.Delay(2000, cancellationToken);
                                 }
                             }
@@ -1087,6 +1089,7 @@ namespace MelviTor
                 MSG(listBoxConsole, $"❌ Fehler in DownloadFolder: {ex.Message}");
                 progressBar1.Invoke((Action)(() => progressBar1.Visible = false));
                 labelProgress.Text = "";
+                throw;
             }
         }
 
@@ -1234,7 +1237,7 @@ namespace MelviTor
                 }));
 
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is HttpRequestException)) // Netzwerkfehler gehen an die Installation
             {
                 MSG(listBoxConsole, $"❌ Fehler beim rekursiven Auflisten: {ex.Message}");
             }
@@ -1348,13 +1351,7 @@ namespace MelviTor
                 {
                     MSG(listBoxConsole, "Fehler: Kein JWT-Token verfügbar. Abmelden und erneute Anmeldung erforderlich.");
                     logout_settings(); // Abmelden und erneute Anmeldung erforderlich.
-                    this.Hide(); // Hauptformular ausblenden
-                    Auth authForm = new Auth();
-                    Invoke((MethodInvoker)(() =>
-                    {
-                        authForm.ShowDialog();
-                    }));
-                    var result = authForm.DialogResult;
+                    var result = Settings.Default.isLoggedIn ? DialogResult.OK : DialogResult.Cancel; // Ergebnis der Anmeldung in logout_settings
                     MSG(listBoxConsole, $"Debug: Auth form result: {result}");
                     if (result == DialogResult.OK)
                     {

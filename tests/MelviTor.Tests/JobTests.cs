@@ -204,6 +204,17 @@ namespace MelviTor.Tests
                 app.WaitInstalled();
                 Assert.True(File.Exists(Path.Combine(assets, "RailVehicles", "Wagen", "Ladung.bin")));
                 Assert.False(File.Exists(Path.Combine(assets, "Audio", "Wagen", "Bremse.wav")));
+
+                // The session ends during the install: the failed downloads are reported, RAM.json keeps its version.
+                App.Until(() => app.Control<Button>("btnDownload").Text == "Erneut Installieren");
+                Env.WriteRamJson(("DemoWagen", "1.0"));
+                app.Select("Demo Güterwagen");
+                app.StartInstall("1.1");
+                App.WaitForm("Erweiterungen");
+                Settings.Default.jwtToken = "abgelaufen";
+                app.AnswerExtensions();
+                App.Until(() => app.Console().Any(line => line.StartsWith("❌ Fehler bei der Installation:")));
+                Assert.Equal("1.0", Env.RamVersion("DemoWagen"));
             }
         }
 
@@ -273,6 +284,8 @@ namespace MelviTor.Tests
                     typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(manuals, new object[] { EventArgs.Empty });
                 });
                 App.Until(() => File.Exists(manual) && File.ReadAllText(manual) == "Handbuch Demo Güterwagen\n");
+                // Mono has no opener for the file: the program says so.
+                App.AnswerMessage();
             }
         }
 
@@ -317,6 +330,15 @@ namespace MelviTor.Tests
                 App.On(auth, () => { App.Get<TextBox>(auth, "emailTextBox").Text = Kunde; App.Get<TextBox>(auth, "passwortTextBox").Text = KundePasswort; });
                 App.Click(auth, "anmeldenButton");
                 App.Until(() => app.Items().Length == 3);
+
+                // Products asked for without a token: one sign-in, then the list again.
+                Settings.Default.jwtToken = "";
+                App.Click(app.Main, "btnListFolders");
+                auth = App.WaitForm("Auth");
+                App.On(auth, () => { App.Get<TextBox>(auth, "emailTextBox").Text = Kunde; App.Get<TextBox>(auth, "passwortTextBox").Text = KundePasswort; });
+                App.Click(auth, "anmeldenButton");
+                App.Until(() => app.Items().Length == 3);
+                Assert.DoesNotContain(App.OpenForms(), f => f is Auth);
 
                 App.Click(app.Main, "logout");
                 auth = App.WaitForm("Auth");
