@@ -56,7 +56,6 @@ namespace MelviTor
             }
             InitializeComponent();
 
-            // Originale Initialisierung
             progressBar1.Minimum = 0;
             progressBar1.Step = 1;
             labelProgress.Text = "";
@@ -1128,8 +1127,6 @@ namespace MelviTor
 
 
 
-        /* AB HIER ZEMENTARISCHE FUNKTIONEN */
-
         private async Task DownloadFile(string remotePath, string localPath, CancellationToken cancellationToken)
         {
             try
@@ -1142,7 +1139,6 @@ namespace MelviTor
 
                 using (var client = new HttpClient())
                 {
-                    // Beibehaltung der ursprünglichen URL laut Projektanforderung
                     string url = Settings.Default.ServerUrl + "/RAM/API/download.php";
                     client.DefaultRequestHeaders.Add("Accept", "application/octet-stream");
 
