@@ -380,7 +380,6 @@ namespace MelviTor
                 var selectedFolderItem = listBoxFolders.SelectedItem as FolderItem;
                 if (selectedFolderItem != null)
                 {
-                    string selectedItem = selectedFolderItem.Title;
                     bool isPurchased = selectedFolderItem.IsPurchased;
                     bool isInstalled = selectedFolderItem.IsInstalled;
 
@@ -413,7 +412,7 @@ namespace MelviTor
                     }
 
                     // Bereinigung für Produkt-Suche
-                    string selectedTitle = selectedItem.Replace("✅", "").Replace("↑", "").Replace("✓", "").TrimStart();
+                    string selectedTitle = selectedFolderItem.Title.Replace("✅", "").Replace("↑", "").Replace("✓", "").TrimStart();
 
                     var productData = await GetProductData();
                     selectedProduct = productData.FirstOrDefault(p => p.title == selectedTitle);
@@ -754,12 +753,10 @@ namespace MelviTor
             }
 
             // Titel und Installationsstatus bereinigen
-            string selectedItem = folderItem.Title;
-            string selectedTitle = selectedItem.Replace("✅", "").Replace("↑", "").Replace("✓", "").TrimStart();
+            string selectedTitle = folderItem.Title.Replace("✅", "").Replace("↑", "").Replace("✓", "").TrimStart();
 
             // Versionsauswahl prüfen
-            object versionObj = comboBoxVersions.SelectedItem;
-            if (!(versionObj is string version) || string.IsNullOrWhiteSpace(version))
+            if (!(comboBoxVersions.SelectedItem is string version) || string.IsNullOrWhiteSpace(version))
             {
                 MessageBox.Show("Bitte wählen Sie eine Version aus.");
                 return;
@@ -867,8 +864,7 @@ namespace MelviTor
                 }
 
                 // 5. Erweiterungen behandeln
-                var selectedExtensions = GlobalSelections.SelectedExtensions;
-                await ProcessSelectedExtensions(selectedExtensions, ftpFolderPath, version, localAssetsPath, localRoutesPath);
+                await ProcessSelectedExtensions(GlobalSelections.SelectedExtensions, ftpFolderPath, version, localAssetsPath, localRoutesPath);
 
 
                 cancellationTokenSource.Token.ThrowIfCancellationRequested();
@@ -916,7 +912,7 @@ namespace MelviTor
             finally
             {
                 if (btnDownload.Text == "Abbrechen")
-                    btnDownload.Text = isInstall ? "Erneut Installieren" : "Erneut Installieren";
+                    btnDownload.Text = "Erneut Installieren";
             }
         }
 
@@ -1240,7 +1236,7 @@ namespace MelviTor
             finally
             {
                 await Task.Delay(500);
-                progressBar1.Invoke((Func<bool>)(() => progressBar1.Visible = false));
+                progressBar1.Invoke((Action)(() => progressBar1.Visible = false));
                 labelProgress.Text = "";
             }
 
