@@ -559,26 +559,18 @@ namespace MelviTor
 
         private async Task DownloadAndOpenManual(string ftpFilePath, CancellationToken cancellationToken)
         {
-            try
+            string localFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Addon Manuals", Path.GetFileName(ftpFilePath));
+            // Verzeichnis erstellen, falls nicht vorhanden
+            Directory.CreateDirectory(Path.GetDirectoryName(localFilePath));
+
+            // Datei herunterladen
+            await DownloadFile(ftpFilePath, localFilePath, cancellationToken);
+
+            // PDF öffnen
+            Process.Start(new ProcessStartInfo(localFilePath)
             {
-
-                string localFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Addon Manuals", Path.GetFileName(ftpFilePath));
-                // Verzeichnis erstellen, falls nicht vorhanden
-                Directory.CreateDirectory(Path.GetDirectoryName(localFilePath));
-
-                // Datei herunterladen
-                await DownloadFile(ftpFilePath, localFilePath, cancellationToken);
-
-                // PDF öffnen
-                Process.Start(new ProcessStartInfo(localFilePath)
-                {
-                    UseShellExecute = true
-                });
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+                UseShellExecute = true
+            });
         }
 
         private async Task<List<string>> GetVersionsFromDataFolder(Product selectedProduct)
