@@ -1339,8 +1339,6 @@ namespace MelviTor
                     MSG(listBoxConsole, $"Debug: Auth form result: {result}");
                     if (result == DialogResult.OK)
                     {
-                        Settings.Default.isLoggedIn = true;
-                        Settings.Default.Save();
                         apiToken = Settings.Default.jwtToken;
                         if (string.IsNullOrEmpty(apiToken))
                         {
